@@ -14,7 +14,6 @@ using Windows.Foundation;
 using Windows.UI.Core;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
-using XAMLCODEPUSH;
 
 namespace EVDERIA
 {
@@ -30,6 +29,28 @@ namespace EVDERIA
         readonly private double minW;
         readonly private double minH;
         readonly private bool ENABLE_CODEPUSH_IN_DEV_BUILD;
+
+        /// <summary>
+        /// Sets the minimum window size, registers the packages the React host builds and attaches
+        /// the suspending and exception handlers. Crash reports go to the DSN in the setting
+        /// SENTRY_DSN; with none, reporting is off.
+        /// </summary>
+        public App()
+        {
+            minW = 800;
+            minH = 600;
+
+            SentrySdk.Init(Environment.GetEnvironmentVariable("SENTRY_DSN") ?? "");
+
+            Microsoft.ReactNative.Managed.AutolinkedNativeModules.RegisterAutolinkedNativeModulePackages(PackageProviders);
+            PackageProviders.Add(new ReactPackageProvider());
+
+            InitializeComponent();
+
+            Suspending += OnSuspending;
+            UnhandledException += OnUnhandledException;
+            TaskScheduler.UnobservedTaskException += OnUnobservedException;
+        }
 
         private async void OnSuspending(object sender, SuspendingEventArgs e)
         {

@@ -4,7 +4,6 @@ using Windows.UI.Xaml.Data;
 using Windows.UI.Xaml.Controls;
 using System.Runtime.InteropServices.WindowsRuntime;
 
-using UNI;
 using Microsoft.ReactNative;
 
 namespace EVDERIA

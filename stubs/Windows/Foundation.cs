@@ -75,7 +75,7 @@ namespace Windows.Foundation.Collections
 
 namespace System.Runtime.InteropServices.WindowsRuntime
 {
-    using Windows.Foundation;
+    using global::Windows.Foundation;
 
     public static class AsyncInfo
     {

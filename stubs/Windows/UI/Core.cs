@@ -55,7 +55,7 @@ namespace Windows.UI.Core
                     done.SetResult();
                 }
             });
-            return System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(_ => done.Task);
+            return global::System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(_ => done.Task);
         }
 
         internal void Post(Action action)

@@ -179,3 +179,14 @@ namespace Windows.UI.Xaml.Controls
         }
     }
 }
+
+namespace Windows.UI.Xaml.Navigation
+{
+    /// <summary>
+    /// MainPage.xaml.cs imports this namespace and uses nothing from it.
+    /// </summary>
+    public enum NavigationMode
+    {
+        New,
+    }
+}

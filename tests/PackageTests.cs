@@ -1,0 +1,57 @@
+using System.IO;
+using Xunit;
+using static EVDERIA.Tests.AppHarness;
+
+namespace EVDERIA.Tests
+{
+    public class PackageTests
+    {
+        [Fact]
+        public void ValvoTorKeepsTheCodePushStateInConfigJson()
+        {
+            File.Delete(ValvoTor.FileUtils.GetConfigPath());
+            var first = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "configExists"), Call(3, "ValvoTor", "getCurrentVersion"),
+                Call(4, "ValvoTor", "setCurrentVersion", "v2"), Call(5, "ValvoTor", "writeConfigAsync"), Call(6, "ValvoTor", "configExists"));
+            Assert.Equal(false, first.Reply(2)["resolve"][0]);
+            Assert.Equal("", first.Reply(3)["resolve"][0]);
+            Assert.Equal(true, first.Reply(6)["resolve"][0]);
+
+            var second = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "getCurrentVersion"));
+            Assert.Equal("v2", second.Reply(2)["resolve"][0]);
+        }
+
+        [Fact]
+        public void AnUnreadableConfigFallsBackToTheDefaults()
+        {
+            File.WriteAllText(ValvoTor.FileUtils.GetConfigPath(), "{not json");
+            var output = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "getCompatibilityVersion"));
+            Assert.Equal("", output.Reply(2)["resolve"][0]);
+        }
+
+        [Fact]
+        public void PickResolvesEachChosenFileAndACancelRejects()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(folder, "a.pdf"), "12345");
+            File.WriteAllText(Path.Combine(folder, "b.txt"), "1");
+            var output = Run(new { type = "input", input = "pick", files = new[] { Path.Combine(folder, "a.pdf"), Path.Combine(folder, "b.txt") } },
+                Call(1, "RNDocumentPicker", "pick", new { type = new[] { ".pdf", ".txt" }, allowMultiSelection = true }),
+                Call(2, "RNDocumentPicker", "pick", new { }));
+
+            var files = output.Reply(1)["resolve"][0];
+            Assert.Equal("a.pdf", files[0]["name"]);
+            Assert.Equal(5, files[0]["size"]);
+            Assert.Equal("application/pdf", files[0]["type"]);
+            Assert.Equal("b.txt", files[1]["name"]);
+            Assert.NotNull(output.Reply(2)["reject"]);
+        }
+
+        [Fact]
+        public void PickDirectoryResolvesTheChosenFolder()
+        {
+            var output = Run(new { type = "input", input = "pickFolder", folder = "/tmp" }, Call(1, "RNDocumentPicker", "pickDirectory"), Call(2, "RNDocumentPicker", "pickDirectory"));
+            Assert.Equal("file:///tmp", output.Reply(1)["resolve"][0]["uri"]);
+            Assert.NotNull(output.Reply(2)["reject"]);
+        }
+    }
+}
