@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.IO;
+using System.IO.Compression;
 using System.Threading.Tasks;
 using Xunit;
 using static EVDERIA.Tests.AppHarness;
@@ -46,36 +47,38 @@ namespace EVDERIA.Tests
         [Fact]
         public async Task AnExceptionOnTheUIThreadIsReportedAndTheAppGoesOn()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var address = $"127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}";
+            port.Stop();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add($"http://{address}/");
             listener.Start();
-            var received = ReadRequest(listener);
-            Environment.SetEnvironmentVariable("SENTRY_DSN", $"http://key@127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/1");
+            var received = Report(listener);
+            Environment.SetEnvironmentVariable("SENTRY_DSN", $"http://key@{address}/1");
             var output = Run(Call(1, "Launcher", "launchFile", "/no/such/file.pdf"), Call(2, "TouchDetection", "IsTouchDevice"));
             Environment.SetEnvironmentVariable("SENTRY_DSN", null);
 
             Assert.NotNull(output.Reply(2)["resolve"]);
             Assert.Contains("FileNotFoundException", await received.WaitAsync(TimeSpan.FromSeconds(10)));
-            listener.Stop();
         }
 
-        private static async Task<string> ReadRequest(TcpListener listener)
+        /// <summary>
+        /// The first report that reaches the listener with an exception in it.
+        /// </summary>
+        private static async Task<string> Report(HttpListener listener)
         {
-            using var client = await listener.AcceptTcpClientAsync();
-            var stream = client.GetStream();
-            var request = new MemoryStream();
-            var buffer = new byte[65536];
-            int read;
-            while ((read = await stream.ReadAsync(buffer)) > 0)
+            while (true)
             {
-                request.Write(buffer, 0, read);
-                var text = System.Text.Encoding.UTF8.GetString(request.ToArray());
-                if (text.Contains("FileNotFoundException"))
+                var context = await listener.GetContextAsync();
+                var body = context.Request.Headers["Content-Encoding"] == "gzip" ? new GZipStream(context.Request.InputStream, CompressionMode.Decompress) : context.Request.InputStream;
+                var text = await new StreamReader(body).ReadToEndAsync();
+                context.Response.Close();
+                if (text.Contains("\"exception\""))
                 {
-                    await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\n\r\n"));
                     return text;
                 }
             }
-            return System.Text.Encoding.UTF8.GetString(request.ToArray());
         }
     }
 }

@@ -71,6 +71,7 @@ namespace Microsoft.ReactNative.Managed
         public bool IsNull => value == null;
 
         public static implicit operator JSValue(bool value) => new JSValue(value);
+        public static implicit operator JSValue(int value) => new JSValue((long)value);
         public static implicit operator JSValue(long value) => new JSValue(value);
         public static implicit operator JSValue(ulong value) => new JSValue((long)value);
         public static implicit operator JSValue(double value) => new JSValue(value);
@@ -134,6 +135,11 @@ namespace Microsoft.ReactNative.Managed
         /// The named property, or Null when there is none.
         /// </summary>
         public JSValue this[string propertyName] => TryGetObjectProperty(propertyName, out var property) ? property : Null;
+
+        /// <summary>
+        /// The value as its writer writes it for JavaScript.
+        /// </summary>
+        public static JSValue From<T>(T value) => FromJson(JSValueWriter.ToJson(value));
 
         public T To<T>() => JSValueReader.ReadValue<T>(new JSValueTreeReader(this));
 
