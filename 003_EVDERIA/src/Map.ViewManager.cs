@@ -13,7 +13,7 @@ using Geopoint = Windows.Devices.Geolocation.Geopoint;
 using Geolocator = Windows.Devices.Geolocation.Geolocator;
 using GeolocationAccessStatus = Windows.Devices.Geolocation.GeolocationAccessStatus;
 using Colors = Windows.UI.Colors;
-using ColorHelper = Windows.UI.ColorHelper;
+using ColorHelper = CommunityToolkit.WinUI.Helpers.ColorHelper;
 using Windows.Storage.Streams;
 using System.Linq;
 using Windows.Foundation;
@@ -41,9 +41,9 @@ namespace EVDERIA
             var element = args.MapElements.First() as MapIcon;
             var state = GetMapState(map);
             // Pins are matched back by title and exact coordinates, because MapIcon keeps no id.
-            // The user-location icon has no matching pin, so First throws when it is tapped. Two
-            // pins with the same title and position both resolve to the first one.
-            Pin pin = state.Pins.First(x => x.Title == element.Title && x.Location.Latitude == element.Location.Position.Latitude && x.Location.Longitude == element.Location.Position.Longitude);
+            // The user-location icon has no matching pin and sends a null id. Two pins with the
+            // same title and position both resolve to the first one.
+            Pin pin = state.Pins.FirstOrDefault(x => x.Title == element.Title && x.Location.Latitude == element.Location.Position.Latitude && x.Location.Longitude == element.Location.Position.Longitude);
             MarkerClick?.Invoke(map, pin?.Id);
         }
 

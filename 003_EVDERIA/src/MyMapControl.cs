@@ -12,7 +12,7 @@ namespace EVDERIA
     {
         public MapControl mapControl;
         public MapState mapState;
-        public delegate void MapEventHandler(object sender, MapElementClickEventArgs args);
+        public delegate void MapEventHandler(MyMapControl sender, MapElementClickEventArgs args);
         public event MapEventHandler MapElementClick;
 
         public MyMapControl() {

@@ -178,13 +178,9 @@ namespace EVDERIA.Maps
             // Only the first hit element is handled when several overlap.
             MapElement element = args.MapElements.First();
             //// 1, what it defeinately is, is a MapIcon
-            if (element is MapIcon mapicon)
+            // An icon without a location cannot be matched to a marker, so it is ignored.
+            if (element is MapIcon mapicon && mapicon.Location != null)
             {
-                // An icon without a location cannot be matched to a marker, so it is ignored. In
-                // that case taps are not re-enabled here.
-                if (mapicon.Location == null)
-                    return;
-
                 var markerInfo = new MarkerInfo
                 {
                     coordinate = new LatLng

@@ -166,10 +166,9 @@ namespace EVDERIA.Maps
                 if (element is MapIcon icon)
                 {
                     var latlng = new LatLng { latitude = icon.Location.Position.Latitude, longitude = icon.Location.Position.Longitude };
-                    // Icons at exactly the same coordinates build the same key, so Add would throw
-                    // on the second one.
+                    // Icons at exactly the same coordinates build the same key and count once.
                     var id = $"{latlng.latitude}_{latlng.longitude}";
-                    locations.Add(id, latlng);
+                    locations[id] = latlng;
                 }
             }
             // Here options sit at commandArgs[0], unlike fitToCoordinates where they follow the

@@ -1,0 +1,12 @@
+namespace EVDERIA.Maps
+{
+    internal sealed partial class Callout
+    {
+        public delegate void CalloutPressEvent();
+
+        public Callout()
+        {
+            PointerPressed += HandleCalloutPress;
+        }
+    }
+}

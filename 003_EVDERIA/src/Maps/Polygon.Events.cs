@@ -1,0 +1,7 @@
+namespace EVDERIA.Maps
+{
+    internal sealed partial class Polygon
+    {
+        public delegate void MapPolygonEvent(Polygon sender, PolygonInfo info);
+    }
+}
