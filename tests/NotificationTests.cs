@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static EVDERIA.Tests.AppHarness;
+
+public class NotificationTests
+{
+    [Fact]
+    public void PostedNotificationIsShownAsToastAndCancelledById()
+    {
+        var output = Run(
+            Call(1, "RNBridgeModule", "postLocalNotification", new { title = "Hi", body = "There", data = new { k = "v" }, extra = 1 }, 7),
+            Call(2, "RNBridgeModule", "cancelLocalNotifications", 7));
+
+        var shown = output.Single(line => line["toast"]?["shown"] != null)["toast"]["shown"];
+        Assert.Equal(new JArray("Hi", "There"), shown["text"]);
+        var notification = JObject.Parse(((string)shown["arguments"]).Substring("notification=".Length));
+        Assert.Equal("v", (string)notification["data"]["k"]);
+        Assert.Null(notification["extra"]);
+        Assert.Contains(output, line => JToken.DeepEquals(line, JObject.Parse("{\"toast\":{\"removed\":[\"7\"]}}")));
+    }
+
+    [Fact]
+    public void ToastActivationReachesNotificationReceivedOrIsTheInitialNotification()
+    {
+        const string arguments = "notification={\"title\":\"Hi\",\"id\":7}";
+        var written = JObject.Parse("{\"title\":\"Hi\",\"body\":null,\"id\":7,\"identifier\":null,\"badge\":0,\"sound\":null,\"topic\":null,\"data\":null,\"custom\":null}");
+
+        var running = Run(
+            new { type = "input", input = "toast", arguments },
+            Call(1, "RNBridgeModule", "getInitialNotification"));
+        Environment.SetEnvironmentVariable("EVDERIA_LAUNCH_TOAST", arguments);
+        var launched = Run(Call(1, "RNBridgeModule", "getInitialNotification"));
+        Environment.SetEnvironmentVariable("EVDERIA_LAUNCH_TOAST", null);
+
+        var emitted = running.Single(line => (string)line["emit"] == "notificationReceived");
+        Assert.Equal(written, emitted["data"]);
+        Assert.Equal(JValue.CreateNull(), running.Reply(1)["resolve"][0]);
+        Assert.Equal(written, launched.Reply(1)["resolve"][0]);
+        Assert.DoesNotContain(launched, line => line["emit"] != null);
+    }
+}
