@@ -14,7 +14,7 @@ public class NotificationTests
             Call(2, "RNBridgeModule", "cancelLocalNotifications", 7));
 
         var shown = output.Single(line => line["toast"]?["shown"] != null)["toast"]["shown"];
-        Assert.Equal(new JArray("Hi", "There"), shown["text"]);
+        Assert.True(JToken.DeepEquals(new JArray("Hi", "There"), shown["text"]));
         var notification = JObject.Parse(((string)shown["arguments"]).Substring("notification=".Length));
         Assert.Equal("v", (string)notification["data"]["k"]);
         Assert.Null(notification["extra"]);
@@ -35,9 +35,9 @@ public class NotificationTests
         Environment.SetEnvironmentVariable("EVDERIA_LAUNCH_TOAST", null);
 
         var emitted = running.Single(line => (string)line["emit"] == "notificationReceived");
-        Assert.Equal(written, emitted["data"]);
-        Assert.Equal(JValue.CreateNull(), running.Reply(1)["resolve"][0]);
-        Assert.Equal(written, launched.Reply(1)["resolve"][0]);
+        Assert.True(JToken.DeepEquals(written, emitted["data"]));
+        Assert.Equal(JTokenType.Null, running.Reply(1)["resolve"][0].Type);
+        Assert.True(JToken.DeepEquals(written, launched.Reply(1)["resolve"][0]));
         Assert.DoesNotContain(launched, line => line["emit"] != null);
     }
 }

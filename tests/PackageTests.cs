@@ -12,12 +12,12 @@ namespace EVDERIA.Tests
             File.Delete(ValvoTor.FileUtils.GetConfigPath());
             var first = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "configExists"), Call(3, "ValvoTor", "getCurrentVersion"),
                 Call(4, "ValvoTor", "setCurrentVersion", "v2"), Call(5, "ValvoTor", "writeConfigAsync"), Call(6, "ValvoTor", "configExists"));
-            Assert.Equal(false, first.Reply(2)["resolve"][0]);
-            Assert.Equal("", first.Reply(3)["resolve"][0]);
-            Assert.Equal(true, first.Reply(6)["resolve"][0]);
+            Assert.False((bool)first.Reply(2)["resolve"][0]);
+            Assert.Equal("", (string)first.Reply(3)["resolve"][0]);
+            Assert.True((bool)first.Reply(6)["resolve"][0]);
 
             var second = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "getCurrentVersion"));
-            Assert.Equal("v2", second.Reply(2)["resolve"][0]);
+            Assert.Equal("v2", (string)second.Reply(2)["resolve"][0]);
         }
 
         [Fact]
@@ -25,7 +25,7 @@ namespace EVDERIA.Tests
         {
             File.WriteAllText(ValvoTor.FileUtils.GetConfigPath(), "{not json");
             var output = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "getCompatibilityVersion"));
-            Assert.Equal("", output.Reply(2)["resolve"][0]);
+            Assert.Equal("", (string)output.Reply(2)["resolve"][0]);
         }
 
         [Fact]
@@ -39,10 +39,10 @@ namespace EVDERIA.Tests
                 Call(2, "RNDocumentPicker", "pick", new { }));
 
             var files = output.Reply(1)["resolve"][0];
-            Assert.Equal("a.pdf", files[0]["name"]);
-            Assert.Equal(5, files[0]["size"]);
-            Assert.Equal("application/pdf", files[0]["type"]);
-            Assert.Equal("b.txt", files[1]["name"]);
+            Assert.Equal("a.pdf", (string)files[0]["name"]);
+            Assert.Equal(5, (int)files[0]["size"]);
+            Assert.Equal("application/pdf", (string)files[0]["type"]);
+            Assert.Equal("b.txt", (string)files[1]["name"]);
             Assert.NotNull(output.Reply(2)["reject"]);
         }
 
@@ -50,7 +50,7 @@ namespace EVDERIA.Tests
         public void PickDirectoryResolvesTheChosenFolder()
         {
             var output = Run(new { type = "input", input = "pickFolder", folder = "/tmp" }, Call(1, "RNDocumentPicker", "pickDirectory"), Call(2, "RNDocumentPicker", "pickDirectory"));
-            Assert.Equal("file:///tmp", output.Reply(1)["resolve"][0]["uri"]);
+            Assert.Equal("file:///tmp", (string)output.Reply(1)["resolve"][0]["uri"]);
             Assert.NotNull(output.Reply(2)["reject"]);
         }
     }

@@ -63,7 +63,7 @@ namespace Microsoft.ReactNative
         /// How long the host waits after the end of input and the last reply, for events that
         /// come a little later (a map's final onChange, say).
         /// </summary>
-        private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(700);
+        private static readonly TimeSpan Settle = TimeSpan.FromMilliseconds(1000);
 
         private readonly Dictionary<string, Dictionary<string, (MethodReturnType ReturnType, MethodDelegate Method)>> modules = new Dictionary<string, Dictionary<string, (MethodReturnType, MethodDelegate)>>();
         private readonly Dictionary<string, IViewManager> viewManagers = new Dictionary<string, IViewManager>();

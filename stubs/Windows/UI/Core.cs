@@ -58,11 +58,17 @@ namespace Windows.UI.Core
             return global::System.Runtime.InteropServices.WindowsRuntime.AsyncInfo.Run(_ => done.Task);
         }
 
+        /// <summary>
+        /// Work posted once the app has ended is dropped.
+        /// </summary>
         internal void Post(Action action)
         {
-            if (!queue.IsAddingCompleted)
+            try
             {
                 queue.Add(action);
+            }
+            catch (InvalidOperationException)
+            {
             }
         }
 

@@ -41,7 +41,10 @@ namespace Windows.UI.Xaml
 
     public class DependencyObject
     {
-        public CoreDispatcher Dispatcher => Windows.ApplicationModel.Core.CoreApplication.MainView?.CoreWindow.Dispatcher;
+        /// <summary>
+        /// The dispatcher of the UI thread the object was created on.
+        /// </summary>
+        public CoreDispatcher Dispatcher { get; } = Windows.ApplicationModel.Core.CoreApplication.MainView?.CoreWindow.Dispatcher;
     }
 
     public class UIElement : DependencyObject
