@@ -136,13 +136,13 @@ namespace Microsoft.ReactNative
                 {
                     var message = JsonConvert.DeserializeObject<JObject>(line, settings);
                     dispatcher.Post(() => Handle(message));
+                    dispatcher.WaitIdle();
                 }
                 catch (JsonException e)
                 {
                     Error(e.Message);
                 }
             }
-            dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, () => { }).AsTask().Wait();
             SpinWait.SpinUntil(() => Volatile.Read(ref pending) == 0, TimeSpan.FromSeconds(30));
             Thread.Sleep(Settle);
             Application.Current.Suspend().Wait(TimeSpan.FromSeconds(5));

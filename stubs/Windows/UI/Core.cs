@@ -91,6 +91,21 @@ namespace Windows.UI.Core
             }
         }
 
+        /// <summary>
+        /// Waits until the UI thread has nothing left to do, the work that its last work posted
+        /// included.
+        /// </summary>
+        internal void WaitIdle()
+        {
+            var idle = false;
+            while (!idle)
+            {
+                var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                Post(() => done.SetResult(queue.Count == 0));
+                idle = !done.Task.Wait(TimeSpan.FromSeconds(30)) || done.Task.Result;
+            }
+        }
+
         internal void Stop()
         {
             Post(() => queue.CompleteAdding());
