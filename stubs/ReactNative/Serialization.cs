@@ -214,19 +214,13 @@ namespace Microsoft.ReactNative.Managed
                 }
                 return result;
             }
-            var list = type.IsArray ? type.GetElementType() : type.GetInterfaces().Append(type).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
+            var list = type.GetInterfaces().Append(type).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
             if (list != null)
             {
                 var items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(list));
                 foreach (var item in value.AsArray())
                 {
                     items.Add(Read(item, list));
-                }
-                if (type.IsArray)
-                {
-                    var array = Array.CreateInstance(list, items.Count);
-                    items.CopyTo(array, 0);
-                    return array;
                 }
                 return items;
             }
