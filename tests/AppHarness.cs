@@ -17,7 +17,11 @@ namespace EVDERIA.Tests
     {
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 
-        static AppHarness()
+        /// <summary>
+        /// Every test's app data lives in a fresh temporary folder, set before any test runs.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseTemporaryAppData()
         {
             Environment.SetEnvironmentVariable("EVDERIA_APPDATA", Directory.CreateTempSubdirectory("evderia-tests").FullName);
         }
