@@ -36,7 +36,7 @@ namespace CommunityToolkit.WinUI.Helpers
 
         public static string ToHex(Color color)
         {
-            return $"#{color.A:X2}{color.R:X2}{color.G:X2}{color.B:X2}";
+            return color.ToString();
         }
     }
 }

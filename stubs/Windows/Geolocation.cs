@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Foundation;
 
@@ -89,7 +90,7 @@ namespace Windows.Devices.Geolocation
         /// </summary>
         public IAsyncOperation<Geoposition> GetGeopositionAsync()
         {
-            var fix = new Task<Geoposition>(() =>
+            return AsyncInfo.Run(async _ =>
             {
                 if (Access() == GeolocationAccessStatus.Denied)
                 {
@@ -107,8 +108,6 @@ namespace Windows.Devices.Geolocation
                     },
                 };
             });
-            fix.RunSynchronously();
-            return new TaskOperation<Geoposition>(fix);
         }
 
         /// <summary>
