@@ -7,11 +7,14 @@ using static EVDERIA.Tests.AppHarness;
 public class NotificationTests
 {
     [Fact]
-    public void PostedNotificationIsShownAsToastAndCancelledById()
+    public void PostedAndScheduledNotificationsAreToastsWithTheirContentAndCancelledById()
     {
+        var date = DateTimeOffset.Now.AddMinutes(1).ToUnixTimeMilliseconds();
         var output = Run(
             Call(1, "RNBridgeModule", "postLocalNotification", new { title = "Hi", body = "There", data = new { k = "v" }, extra = 1 }, 7),
-            Call(2, "RNBridgeModule", "cancelLocalNotifications", 7));
+            Call(2, "RNBridgeModule", "cancelLocalNotifications", 7),
+            Call(3, "RNBridgeModule", "scheduleLocalNotification", new { title = "Boat", body = "leaves", id = 5, date }),
+            Call(4, "RNBridgeModule", "cancelLocalNotifications", 5));
 
         var shown = output.Single(line => line["toast"]?["shown"] != null)["toast"]["shown"];
         Assert.True(JToken.DeepEquals(new JArray("Hi", "There"), shown["text"]));
@@ -19,6 +22,10 @@ public class NotificationTests
         Assert.Equal("v", (string)notification["data"]["k"]);
         Assert.Null(notification["extra"]);
         Assert.Contains(output, line => JToken.DeepEquals(line, JObject.Parse("{\"toast\":{\"removed\":[\"7\"]}}")));
+        var scheduled = output.Single(line => line["toast"]?["scheduled"] != null)["toast"]["scheduled"];
+        Assert.Equal("5", (string)scheduled["tag"]);
+        Assert.True(JToken.DeepEquals(new JArray("Boat", "leaves"), scheduled["text"]));
+        Assert.Contains(output, line => JToken.DeepEquals(line, JObject.Parse("{\"toast\":{\"unscheduled\":\"5\"}}")));
     }
 
     [Fact]

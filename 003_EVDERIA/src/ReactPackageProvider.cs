@@ -461,7 +461,7 @@ namespace EVDERIA
             Microsoft.ReactNative.Managed.JSValueReaderOf<ScheduledNotification>.ReadValue = (Microsoft.ReactNative.IJSValueReader reader, out ScheduledNotification value) =>
                 {
                     // Same rule as Notification: a non-object input yields a ScheduledNotification
-                    // whose date keeps the DateTime default.
+                    // whose fields, date included, keep their defaults.
                     value = new ScheduledNotification();
                     string propertyName;
                     if (reader.ValueType == Microsoft.ReactNative.JSValueType.Object)
@@ -470,8 +470,35 @@ namespace EVDERIA
                         {
                             switch (propertyName)
                             {
-                                // "date" is the only key read. Any other key sent with a scheduled
-                                // notification does not reach this object.
+                                // The keys of the Notification reader above, read the same way,
+                                // and "date". Any other key does not reach this object.
+                                case "title":
+                                    value.title = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<string>(reader);
+                                    break;
+                                case "body":
+                                    value.body = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<string>(reader);
+                                    break;
+                                case "id":
+                                    value.id = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<int>(reader);
+                                    break;
+                                case "identifier":
+                                    value.identifier = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<string>(reader);
+                                    break;
+                                case "badge":
+                                    value.badge = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<int>(reader);
+                                    break;
+                                case "sound":
+                                    value.sound = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<string>(reader);
+                                    break;
+                                case "topic":
+                                    value.topic = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<string>(reader);
+                                    break;
+                                case "data":
+                                    value.data = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<System.Collections.Generic.Dictionary<string, string>>(reader);
+                                    break;
+                                case "custom":
+                                    value.custom = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<UserData>(reader);
+                                    break;
                                 case "date":
                                     value.date = Microsoft.ReactNative.Managed.JSValueReader.ReadValue<System.DateTime>(reader);
                                     break;
