@@ -48,17 +48,19 @@ namespace EVDERIA.Tests
         }
 
         [Fact]
-        public void MarkerIsPressedDraggedByAHoldWhileSelectedAndItsCalloutPressed()
+        public void MarkerIsPressedDraggedByAHoldWhileSelectedAndItsCalloutPressedOnlyWhileShown()
         {
+            var press = new { type = "input", input = "press", tag = 3 };
             var output = Run(Create(1, "CytatroMapView", new { }),
                 Create(2, "CytatroMapMarker", new { coordinate = new { latitude = 10.5, longitude = 20.5 }, identifier = "m1", draggable = true, pinColor = "red" }),
                 Create(3, "CytatroMapCallout", new { }), Add(2, 3, 0), Add(1, 2, 0),
-                Input(1, "elementClick", 10.5, 20.5), Input(1, "hold", 11.5, 21.5), new { type = "input", input = "press", tag = 3 });
+                press, Input(1, "elementClick", 10.5, 20.5), press, Input(1, "hold", 11.5, 21.5), press);
 
             Assert.Equal("m1", (string)Events(output, "onPress", 2).Single()["id"]);
             var drag = Events(output, "onDragEnd", 2).Single();
             Assert.Equal(("m1", 11.5), ((string)drag["id"], (double)drag["coordinate"]["latitude"]));
-            Assert.Equal(11.5, (double)Events(output, "onCalloutPress", 2).Single()["coordinate"]["latitude"]);
+            Assert.Equal(10.5, (double)Events(output, "onCalloutPress", 2).Single()["coordinate"]["latitude"]);
+            Assert.Equal(2, output.Count(line => (string)line["error"] == "nothing at tag 3 takes the input press"));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ namespace EVDERIA.Maps
         public Callout()
         {
             PointerPressed += HandleCalloutPress;
+            UpdateVisibility();
         }
     }
 }

@@ -80,11 +80,12 @@ namespace Windows.UI.Xaml
         }
 
         /// <summary>
-        /// Depth first: this element, then the ones below it.
+        /// Depth first: this element, then the ones below it. A collapsed element, and all below
+        /// it, takes no input.
         /// </summary>
         internal bool RaiseInput(string input, JObject message)
         {
-            return OnInput(input, message) || InputChildren.ToList().Any(child => child != null && child.RaiseInput(input, message));
+            return Visibility == Visibility.Visible && (OnInput(input, message) || InputChildren.ToList().Any(child => child != null && child.RaiseInput(input, message)));
         }
 
         /// <summary>
