@@ -20,12 +20,16 @@ namespace EVDERIA.Tests
             Assert.Equal("v2", (string)second.Reply(2)["resolve"][0]);
         }
 
-        [Fact]
-        public void AnUnreadableConfigFallsBackToTheDefaults()
+        [Theory]
+        [InlineData("{not json", "")]
+        [InlineData("null", "")]
+        [InlineData("{\"currentVersionId\":\"v1\"}", "v1")]
+        public void AnUnreadableConfigOrAKeyItLacksFallsBackToTheDefaults(string text, string currentVersion)
         {
-            File.WriteAllText(ValvoTor.FileUtils.GetConfigPath(), "{not json");
-            var output = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "getCompatibilityVersion"));
+            File.WriteAllText(ValvoTor.FileUtils.GetConfigPath(), text);
+            var output = Run(Call(1, "ValvoTor", "readConfigAsync"), Call(2, "ValvoTor", "getCompatibilityVersion"), Call(3, "ValvoTor", "getCurrentVersion"));
             Assert.Equal("", (string)output.Reply(2)["resolve"][0]);
+            Assert.Equal(currentVersion, (string)output.Reply(3)["resolve"][0]);
         }
 
         [Fact]

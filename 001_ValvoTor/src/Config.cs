@@ -30,13 +30,18 @@ namespace ValvoTor
                         var storageFile = await Windows.Storage.StorageFile.GetFileFromPathAsync(configPath);
                         var text = await Windows.Storage.FileIO.ReadTextAsync(storageFile);
                         Utils.Log($"Read {configPath}: {text}");
-                        // A file holding JSON null leaves config null, so every getter and setter
-                        // then throws; a non-string value throws JsonException and falls through
-                        // to the defaults.
+                        // A file holding JSON null falls through to the defaults, as does a
+                        // non-string value, which throws JsonException.
                         config = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(text);
-                        // Returning here skips the defaults, so a read file is used as-is even
-                        // when it lacks a key; the getters then throw KeyNotFoundException.
-                        return;
+                        // A key the read file lacks, as in one written by an older version, gets
+                        // its default.
+                        if (config != null)
+                        {
+                            config.TryAdd("currentVersionId", "");
+                            config.TryAdd("compatibilityVersionId", "");
+                            config.TryAdd("isPending", "false");
+                            return;
+                        }
                     }
                 }
                 catch (Newtonsoft.Json.JsonException e)
