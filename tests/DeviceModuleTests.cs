@@ -38,13 +38,17 @@ namespace EVDERIA.Tests
         }
 
         [Fact]
-        public void KeychainGetsWhatWasSetAndRejectsAServiceWithoutCredential()
+        public void KeychainGetsWhatWasSetLastAndRejectsAServiceWithoutCredential()
         {
-            var output = Run(Call(1, "RNKeychainManager", "setGenericPasswordForOptions", "mail", "ann", "secret", null),
-                Call(2, "RNKeychainManager", "getGenericPasswordForOptions", "mail"), Call(3, "RNKeychainManager", "getGenericPasswordForOptions", "bank"));
+            var output = Run(Call(1, "RNKeychainManager", "setGenericPasswordForOptions", "mail", "bob", "old", null),
+                Call(2, "RNKeychainManager", "setGenericPasswordForOptions", "mail", "ann", "secret", null),
+                Call(3, "RNKeychainManager", "getGenericPasswordForOptions", "mail"), Call(4, "RNKeychainManager", "getGenericPasswordForOptions", "bank"),
+                Call(5, "RNKeychainManager", "resetGenericPasswordForOptions", "mail"), Call(6, "RNKeychainManager", "getGenericPasswordForOptions", "mail"));
 
-            Assert.True(JToken.DeepEquals(JObject.FromObject(new { username = "ann", password = "secret" }), output.Reply(2)["resolve"][0]));
-            Assert.NotNull(output.Reply(3)["reject"]);
+            Assert.True(JToken.DeepEquals(JObject.FromObject(new { username = "ann", password = "secret" }), output.Reply(3)["resolve"][0]));
+            Assert.NotNull(output.Reply(4)["reject"]);
+            Assert.True((bool)output.Reply(5)["resolve"][0]);
+            Assert.NotNull(output.Reply(6)["reject"]);
         }
 
         [Fact]

@@ -41,7 +41,12 @@ namespace EVDERIA
                         username,
                         password);
 
-                // A credential is stored under the pair of resource and user name.
+                // A credential is stored under the pair of resource and user name, so the one held
+                // for this resource under another user name is removed first.
+                foreach (var oldEntry in mVault.FindAllByResource(getService(service)))
+                {
+                    mVault.Remove(oldEntry);
+                }
                 mVault.Add(newEntry);
 
                 promise.Resolve(true);
