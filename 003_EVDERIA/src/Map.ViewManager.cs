@@ -40,10 +40,11 @@ namespace EVDERIA
             // Only the topmost clicked element is used. Any others under the tap are ignored.
             var element = args.MapElements.First() as MapIcon;
             var state = GetMapState(map);
-            // Pins are matched back by title and exact coordinates, because MapIcon keeps no id.
-            // The user-location icon has no matching pin and sends a null id. Two pins with the
-            // same title and position both resolve to the first one.
-            Pin pin = state.Pins.FirstOrDefault(x => x.Title == element.Title && x.Location.Latitude == element.Location.Position.Latitude && x.Location.Longitude == element.Location.Position.Longitude);
+            // Pins are matched back by title and exact coordinates, because MapIcon keeps no id; a
+            // pin without a title is drawn with an empty one, and one without a location is not
+            // drawn. The user-location icon has no matching pin and sends a null id. Two pins with
+            // the same title and position both resolve to the first one.
+            Pin pin = state.Pins?.FirstOrDefault(x => (x.Title ?? "") == element.Title && x.Location != null && x.Location.Latitude == element.Location.Position.Latitude && x.Location.Longitude == element.Location.Position.Longitude);
             MarkerClick?.Invoke(map, pin?.Id);
         }
 
