@@ -248,7 +248,6 @@ namespace EVDERIA.Maps
             var marker = parent as MapMarker;
             if (marker != null)
             {
-                marker.hasCustomMarker = false;
                 var callout = child as Callout;
                 if (callout != null)
                 {

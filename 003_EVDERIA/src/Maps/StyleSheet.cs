@@ -107,7 +107,7 @@ namespace EVDERIA.Maps
                                     },
                                     ""selectedMarker"": {
                                         ""parent"": ""userPoint"",
-                                        ""shadowColor"": ""#FFFFFFF""
+                                        ""shadowColor"": ""#FFFFFF""
                                     }
                                 }
                             }
