@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -29,7 +30,7 @@ namespace EVDERIA.Tests
         public static List<JObject> Run(params object[] messages)
         {
             var output = new StringWriter();
-            Stubs.HostConsole.In = new StringReader(string.Join("\n", messages.Select(m => JsonConvert.SerializeObject(m))));
+            Stubs.HostConsole.In = new PausingReader(messages);
             Stubs.HostConsole.Out = output;
             typeof(App).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
             return output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(line => JsonConvert.DeserializeObject<JObject>(line, Settings)).ToList();
@@ -41,5 +42,29 @@ namespace EVDERIA.Tests
         public static JObject Reply(this List<JObject> output, int id) => output.Single(line => (int?)line["reply"] == id);
 
         public static object Call(int id, string module, string method, params object[] args) => new { type = "call", module, method, args, id };
+
+        /// <summary>
+        /// Types the messages a line each; a TimeSpan among them is a pause before the next, as a
+        /// person takes.
+        /// </summary>
+        private sealed class PausingReader : TextReader
+        {
+            private readonly Queue<object> messages;
+
+            public PausingReader(IEnumerable<object> messages) { this.messages = new Queue<object>(messages); }
+
+            public override string ReadLine()
+            {
+                while (messages.TryDequeue(out var message))
+                {
+                    if (message is not TimeSpan pause)
+                    {
+                        return JsonConvert.SerializeObject(message);
+                    }
+                    Thread.Sleep(pause);
+                }
+                return null;
+            }
+        }
     }
 }

@@ -232,9 +232,9 @@ namespace EVDERIA.Maps
 
         protected async void MapViewControl_MapLoadingStatusChanged(MapControl map, object args)
         {
-            // The initial region is applied only once, after the first Loaded status. If the map
-            // is already loaded when it is set, SetInitialRegion applies it instead.
-            if (!InitialRegionSet && map.LoadingStatus == MapLoadingStatus.Loaded)
+            // The initial region is applied only once, after the first Loaded status that has one.
+            // If the map is already loaded when it is set, SetInitialRegion applies it instead.
+            if (!InitialRegionSet && InitialRegion != null && map.LoadingStatus == MapLoadingStatus.Loaded)
             {
                 await AnimateToRegion(InitialRegion);
                 // The flag is set only after the animation finishes. A second Loaded event during
@@ -473,7 +473,7 @@ namespace EVDERIA.Maps
 
         /// <summary>
         /// This runs asynchronously after the setter returns, so rapid toggles can complete out of
-        /// order.
+        /// order; a request that a later one cancels shows nothing.
         /// </summary>
         private async void SetOrClearUserLocation(bool showUserLocation)
         {
@@ -482,7 +482,15 @@ namespace EVDERIA.Maps
             // Without permission, a true value behaves like false and clears the location layer.
             if (showUserLocation && hasPermission)
             {
-                var position = await GetUserLocation();
+                Geoposition position;
+                try
+                {
+                    position = await GetUserLocation();
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
                 var newPoint = position.Coordinate.Point.Position;
                 var mapIcon = new MapIcon
                     {
@@ -494,10 +502,13 @@ namespace EVDERIA.Maps
                         })
                     };
                 mapIcon.MapStyleSheetEntry = "cytatro.home";
+                // Each call with true replaces the icon; the layer is added to the collection once.
+                UserLocationLayer.MapElements.Clear();
                 UserLocationLayer.MapElements.Add(mapIcon);
-                // Each call with true adds another icon and adds the layer to the collection
-                // again.
-                layers.Add(UserLocationLayer);
+                if (!layers.Contains(UserLocationLayer))
+                {
+                    layers.Add(UserLocationLayer);
+                }
             }
             else
             {
@@ -517,10 +528,13 @@ namespace EVDERIA.Maps
             }
             else  // Disable Interaction Mode
             {
-                // The current modes are saved before they are disabled. Enabling twice in a row
-                // restores the same saved values.
-                PrevZoomInteractionMode = MapControl.ZoomInteractionMode;
-                PrevPanInteractionMode = MapControl.PanInteractionMode;
+                // The current modes are saved before they are disabled, unless they already are.
+                // Enabling twice in a row restores the same saved values.
+                if (MapControl.PanInteractionMode != MapPanInteractionMode.Disabled)
+                {
+                    PrevZoomInteractionMode = MapControl.ZoomInteractionMode;
+                    PrevPanInteractionMode = MapControl.PanInteractionMode;
+                }
                 MapControl.ZoomInteractionMode = MapInteractionMode.Disabled;
                 MapControl.PanInteractionMode = MapPanInteractionMode.Disabled;
             }
@@ -606,7 +620,7 @@ namespace EVDERIA.Maps
                     {
                         allowed = true;
                         return;
-                    });
+                    }, TaskContinuationOptions.OnlyOnRanToCompletion);
             }
 
             private CancellationTokenSource tokenSource = new CancellationTokenSource();
