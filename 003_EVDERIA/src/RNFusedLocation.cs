@@ -74,12 +74,11 @@ namespace EVDERIA
                             coords["speed"] = pos.Coordinate.Speed.Value;
                         }
 
-                        // The timestamp is in Unix seconds; for example, 1.5 s after the epoch
-                        // becomes 1.
+                        // The timestamp is in Unix milliseconds, as JavaScript's Date takes it.
                         var posObject = new JSValueObject()
                         {
                             ["coords"] = new JSValue((IReadOnlyDictionary<string, JSValue>)coords),
-                            ["timestamp"] = pos.Coordinate.Timestamp.ToUnixTimeSeconds(),
+                            ["timestamp"] = pos.Coordinate.Timestamp.ToUnixTimeMilliseconds(),
                         };
 
 
@@ -90,6 +89,8 @@ namespace EVDERIA
                         error(new JSValueObject()
                         {
                             ["PERMISSION_DENIED"] = 1,
+                            ["code"] = 1,
+                            ["message"] = "Location permission denied.",
                         });
                         break;
                     // Unspecified gets the same code 2 as a thrown failure; no other access status
@@ -98,6 +99,8 @@ namespace EVDERIA
                         error(new JSValueObject()
                         {
                             ["POSITION_UNAVAILABLE"] = 2,
+                            ["code"] = 2,
+                            ["message"] = "Location service unavailable.",
                         });
                         break;
                         
@@ -109,6 +112,7 @@ namespace EVDERIA
                 error(new JSValueObject()
                 {
                     ["POSITION_UNAVAILABLE"] = 2,
+                    ["code"] = 2,
                     ["message"] = exception.Message
                 });
             }
