@@ -19,6 +19,11 @@ namespace EVDERIA {
 	public sealed class SignatureCanvas : UserControl {
 		public event EventHandler<string> SignatureCaptured;
 		InkCanvas myCanvas;
+		/// <summary>
+		/// Counts the snapshots taken, so that one a later stroke or Clear has made stale is not
+		/// reported after it.
+		/// </summary>
+		int latestCapture;
 		public SignatureCanvas() {
 			myCanvas = new InkCanvas();
 			InkPresenter myInkPresenter = this.myCanvas.InkPresenter;
@@ -46,11 +51,12 @@ namespace EVDERIA {
 
 		public void Clear() {
 			this.myCanvas.InkPresenter.StrokeContainer.Clear();
+			latestCapture++;
 		}
 
 		private async Task<string> ConvertToBase64(InMemoryRandomAccessStream stream) {
 			var bytes = new byte[stream.Size];
-			DataReader dataReader = new Windows.Storage.Streams.DataReader(stream.GetInputStreamAt(0));
+			using DataReader dataReader = new Windows.Storage.Streams.DataReader(stream.GetInputStreamAt(0));
 			// LoadAsync takes a uint, so the stream size is narrowed before loading.
 			await dataReader.LoadAsync((uint)stream.Size);
 			dataReader.ReadBytes(bytes);
@@ -88,7 +94,8 @@ namespace EVDERIA {
 			}
 		}
 		private async void OnStrokesCollectedHandler(InkPresenter sender, InkStrokesCollectedEventArgs args) {
-				var stream = new InMemoryRandomAccessStream();
+				var capture = ++latestCapture;
+				using var stream = new InMemoryRandomAccessStream();
 				// SaveAsync writes every stroke on the pad, not just the new ones, so each event
 				// carries the whole signature so far.
 				await myCanvas.InkPresenter.StrokeContainer.SaveAsync(stream);
@@ -96,6 +103,7 @@ namespace EVDERIA {
 			// SaveAsync produces a GIF with the ink data embedded, so it is re-encoded here to
 			// give the script layer a PNG.
 			png = await ConvertGifToPngBase64(png);
+			if (capture == latestCapture)
 				this.SignatureCaptured?.Invoke(this, png);
 		}
 	}

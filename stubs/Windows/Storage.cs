@@ -202,7 +202,7 @@ namespace Windows.Storage.Streams
         public void Dispose() => Stream.Dispose();
     }
 
-    public sealed class DataReader
+    public sealed class DataReader : IDisposable
     {
         private readonly Stream stream;
         private byte[] loaded = Array.Empty<byte>();
@@ -222,6 +222,11 @@ namespace Windows.Storage.Streams
             Array.Copy(loaded, value, value.Length);
             loaded = loaded[value.Length..];
         }
+
+        /// <summary>
+        /// Closes the input stream the reader reads.
+        /// </summary>
+        public void Dispose() => stream.Dispose();
     }
 
     public sealed class RandomAccessStreamReference
