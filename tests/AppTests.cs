@@ -56,11 +56,14 @@ namespace EVDERIA.Tests
             listener.Start();
             var received = Report(listener);
             Environment.SetEnvironmentVariable("SENTRY_DSN", $"http://key@{address}/1");
-            var output = Run(Call(1, "Launcher", "launchFile", "/no/such/file.pdf"), Call(2, "TouchDetection", "IsTouchDevice"));
+            var output = Run(Call(1, "Launcher", "launchFile", "/no/such/file.pdf"),
+                new { type = "create", view = "Map", tag = 1, props = new { focusOn = new[] { new { } } } }, Call(2, "TouchDetection", "IsTouchDevice"));
             Environment.SetEnvironmentVariable("SENTRY_DSN", null);
 
             Assert.NotNull(output.Reply(2)["resolve"]);
-            Assert.Contains("FileNotFoundException", await received.WaitAsync(TimeSpan.FromSeconds(10)));
+            var report = await received.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Contains("KeyNotFoundException", report);
+            Assert.DoesNotContain("FileNotFoundException", report);
         }
 
         /// <summary>

@@ -16,14 +16,21 @@ namespace EVDERIA
         {
             StorageFile file = null;
             // Application URIs such as ms-appdata must go through the URI lookup; anything else is
-            // treated as a file system path.
-            if (filename.StartsWith("ms-appdata"))
+            // treated as a file system path. A missing or inaccessible file opens nothing.
+            try
             {
-                file = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filename));
+                if (filename.StartsWith("ms-appdata"))
+                {
+                    file = await StorageFile.GetFileFromApplicationUriAsync(new Uri(filename));
+                }
+                else
+                {
+                    file = await StorageFile.GetFileFromPathAsync(filename);
+                }
             }
-            else
+            catch (Exception)
             {
-                file = await StorageFile.GetFileFromPathAsync(filename);
+                return;
             }
 
 
