@@ -38,8 +38,7 @@ namespace EVDERIA
         private FileOpenPicker _pendingPicker;
         private bool _isInForeground = true;
         /// <summary>
-        /// Set only when a call passes "includeBase64", so a call that omits it reuses the value
-        /// from the previous call.
+        /// Set by each call from its "includeBase64", false when the call omits it.
         /// </summary>
         private bool _includeBase64;
 
@@ -70,7 +69,8 @@ namespace EVDERIA
         {
             try
             {
-                // A missing "includeBase64" leaves the previous setting in place.
+                // A missing "includeBase64" means no base64.
+                _includeBase64 = false;
                 if (options.AsObject().ContainsKey("includeBase64"))
                 {
                     if(options.AsObject().TryGetValue("includeBase64", out JSValue value)==true)

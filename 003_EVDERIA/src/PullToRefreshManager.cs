@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.ReactNative.Managed;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Data;
@@ -16,10 +17,10 @@ namespace EVDERIA
         public override string Name => "PullToRefresh";
 
         /// <summary>
-        /// This flag is shared by every RefreshContainer this manager creates, so the value set by
-        /// one view also applies to the others.
+        /// The RefreshContainers this manager created whose refreshing prop is true, each view
+        /// on its own.
         /// </summary>
-        bool refreshing = false;
+        readonly HashSet<RefreshContainer> refreshing = new HashSet<RefreshContainer>();
 
         public override FrameworkElement CreateView()
         {
@@ -80,7 +81,7 @@ namespace EVDERIA
         /// deferral is never taken, so the native indicator stops at once.
         /// </summary>
         protected void OnRefreshInvoked(RefreshContainer refresh, object e) {
-            if (!refreshing) Refresh?.Invoke(refresh, "refresh");
+            if (!refreshing.Contains(refresh)) Refresh?.Invoke(refresh, "refresh");
         }
 
         /// Defines an event which uses Primitive Constant Event Handlers
@@ -94,7 +95,7 @@ namespace EVDERIA
         [ViewManagerProperty("refreshing")]
         public void Refreshing(RefreshContainer refresh, bool refreshing)
         {
-            this.refreshing = refreshing;
+            if (refreshing) this.refreshing.Add(refresh); else this.refreshing.Remove(refresh);
         }
     }
 }
