@@ -26,9 +26,15 @@ namespace EVDERIA.Tests
             var output = Run(Create(1, "Map", new { pins = new[] { new { id = "p1", title = "Home", location = new { latitude = 10.5, longitude = 20.5 } } } }),
                 Input(1, "elementClick", 10.5, 20.5), new { type = "update", tag = 1, props = new { showUserLocation = true } });
             Environment.SetEnvironmentVariable("EVDERIA_LOCATION_ACCESS", null);
+            Environment.SetEnvironmentVariable("EVDERIA_POSITION", "1.5,2.5");
+            var untitled = Run(Create(1, "Map", new { showUserLocation = true }), Input(1, "elementClick", 1.5, 2.5),
+                new { type = "update", tag = 1, props = new { pins = new object[] { new { id = "nowhere" }, new { id = "p2", location = new { latitude = 10.5, longitude = 20.5 } } } } },
+                Input(1, "elementClick", 10.5, 20.5));
+            Environment.SetEnvironmentVariable("EVDERIA_POSITION", null);
 
             Assert.Equal("p1", (string)Events(output, "onMarkerClick", 1).Single());
             Assert.Equal("Unable to get geoposition", (string)Events(output, "onRoutingError", 1).Single());
+            Assert.Equal(new string[] { null, "p2" }, Events(untitled, "onMarkerClick", 1).Select(id => (string)id));
         }
 
         [Fact]
@@ -48,19 +54,43 @@ namespace EVDERIA.Tests
         }
 
         [Fact]
-        public void MarkerIsPressedDraggedByAHoldWhileSelectedAndItsCalloutPressedOnlyWhileShown()
+        public void AnInitialRegionGivenAfterTheMapLoadedIsApplied()
+        {
+            var output = Run(Create(1, "CytatroMapView", new { }),
+                new { type = "update", tag = 1, props = new { initialRegion = new { latitude = 48.85, longitude = 2.35, latitudeDelta = 0.2, longitudeDelta = 0.2 } } });
+
+            Assert.Equal(48.85, (double)Events(output, "onChange", 1).Last()["region"]["latitude"]);
+        }
+
+        [Fact]
+        public void ATapRightAfterASecondMarkerClickIsStillIgnored()
+        {
+            var output = Run(Create(1, "CytatroMapView", new { }), Create(2, "CytatroMapMarker", new { coordinate = new { latitude = 10.5, longitude = 20.5 } }), Add(1, 2, 0),
+                Input(1, "elementClick", 10.5, 20.5), Input(1, "elementClick", 10.5, 20.5), TimeSpan.FromMilliseconds(150), Input(1, "tap", 1, 2));
+
+            Assert.Equal(2, Events(output, "onPress", 2).Count);
+            Assert.Empty(Events(output, "onPress", 1));
+        }
+
+        [Fact]
+        public void MarkersArePressedDraggedAndCalloutPressedOnlyWhileShownAndACustomOneHidesItsIcon()
         {
             var press = new { type = "input", input = "press", tag = 3 };
             var output = Run(Create(1, "CytatroMapView", new { }),
                 Create(2, "CytatroMapMarker", new { coordinate = new { latitude = 10.5, longitude = 20.5 }, identifier = "m1", draggable = true, pinColor = "red" }),
                 Create(3, "CytatroMapCallout", new { }), Add(2, 3, 0), Add(1, 2, 0),
-                press, Input(1, "elementClick", 10.5, 20.5), press, Input(1, "hold", 11.5, 21.5), press);
+                press, Input(1, "elementClick", 10.5, 20.5), press, Input(1, "hold", 11.5, 21.5), press,
+                Create(4, "CytatroMapMarker", new { coordinate = new { latitude = 30.5, longitude = 40.5 }, identifier = "m2" }),
+                Create(5, "RCTView", new { }), Create(6, "CytatroMapCallout", new { }), Add(4, 5, 0), Add(4, 6, 1), Add(1, 4, 1),
+                Input(1, "elementClick", 30.5, 40.5), new { type = "input", input = "tap", tag = 5 });
 
             Assert.Equal("m1", (string)Events(output, "onPress", 2).Single()["id"]);
             var drag = Events(output, "onDragEnd", 2).Single();
             Assert.Equal(("m1", 11.5), ((string)drag["id"], (double)drag["coordinate"]["latitude"]));
             Assert.Equal(10.5, (double)Events(output, "onCalloutPress", 2).Single()["coordinate"]["latitude"]);
             Assert.Equal(2, output.Count(line => (string)line["error"] == "nothing at tag 3 takes the input press"));
+            Assert.Equal("m2", (string)Events(output, "onPress", 4).Single()["id"]);
+            Assert.Contains(output, line => (string)line["error"] == "nothing at tag 1 takes the input elementClick");
         }
 
         [Fact]
