@@ -8,13 +8,23 @@ using static EVDERIA.Tests.AppHarness;
 
 namespace EVDERIA.Tests
 {
-    public class DeviceModuleTests
+    public class DeviceModuleTests : IDisposable
     {
         private readonly string appData = Directory.CreateTempSubdirectory().FullName;
+        private readonly string sharedAppData = Environment.GetEnvironmentVariable("EVDERIA_APPDATA");
 
         public DeviceModuleTests()
         {
             Environment.SetEnvironmentVariable("EVDERIA_APPDATA", appData);
+        }
+
+        /// <summary>
+        /// ValvoTor keeps the config path it first read, so the other tests go on in the shared
+        /// folder.
+        /// </summary>
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("EVDERIA_APPDATA", sharedAppData);
         }
 
         [Fact]
