@@ -103,8 +103,8 @@ namespace EVDERIA
             {
                 if (Window.Current != null)
                 {
-                    Frame rootFrame2 = (Frame)Window.Current.Content;
-                    rootFrame2.Navigate(typeof(MainPage), null);
+                    Frame frame = (Frame)Window.Current.Content;
+                    frame.Navigate(typeof(MainPage), null);
                 }
 
             }

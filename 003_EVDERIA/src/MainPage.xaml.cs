@@ -18,7 +18,7 @@ namespace EVDERIA
 
             // The React host belongs to App, so this page only works inside that application.
             var app = Windows.UI.Xaml.Application.Current as App;
-            reactRootView.ReactNativeHost = app!.Host!;
+            reactRootView.ReactNativeHost = app.Host;
             // With perspective turned off, the root view does not add a 3D projection to the React
             // content.
             reactRootView.IsPerspectiveEnabled = false;
