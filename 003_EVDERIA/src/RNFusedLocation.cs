@@ -32,7 +32,7 @@ namespace EVDERIA
                 // A missing timeout becomes uint.MaxValue milliseconds, roughly 49.7 days, so in
                 // practice the call waits for a fix.
                 var timeout = options.AsObject().ContainsKey("timeout") ?
-                    (uint)options.AsObject()["timeout"].AsUInt32() : uint.MaxValue;
+                    options.AsObject()["timeout"].AsUInt32() : uint.MaxValue;
 
                 switch (consent)
                 {
@@ -45,10 +45,10 @@ namespace EVDERIA
                         // TimeSpan.FromMilliseconds cannot represent infinity, so that case maps
                         // straight to TimeSpan.MaxValue.
                         var maxAge = double.IsPositiveInfinity(maximumAge) ? TimeSpan.MaxValue : TimeSpan.FromMilliseconds(maximumAge);
-                        var timeou = TimeSpan.FromMilliseconds(timeout);
+                        var timeoutSpan = TimeSpan.FromMilliseconds(timeout);
 
                         // Carry out the operation.
-                        Geoposition pos = await locator.GetGeopositionAsync(maxAge, timeou);
+                        Geoposition pos = await locator.GetGeopositionAsync(maxAge, timeoutSpan);
 
                         var coords = new Dictionary<string, JSValue>()
                         {
@@ -77,7 +77,7 @@ namespace EVDERIA
                         // The timestamp is in Unix milliseconds, as JavaScript's Date takes it.
                         var posObject = new JSValueObject()
                         {
-                            ["coords"] = new JSValue((IReadOnlyDictionary<string, JSValue>)coords),
+                            ["coords"] = new JSValue(coords),
                             ["timestamp"] = pos.Coordinate.Timestamp.ToUnixTimeMilliseconds(),
                         };
 
