@@ -203,8 +203,7 @@ namespace EVDERIA
                 }
                 catch(Exception)
                 {
-                    var msg = "Unable to build route";
-                    RoutingError?.Invoke(map, msg);
+                    RoutingError?.Invoke(map, "Unable to build route");
                 }
             }
 
@@ -239,8 +238,7 @@ namespace EVDERIA
                 }
                 catch
                 {
-                    var msg = "Unable to get geoposition";
-                    RoutingError?.Invoke(map, msg);
+                    RoutingError?.Invoke(map, "Unable to get geoposition");
                 }
             }
 
@@ -249,7 +247,7 @@ namespace EVDERIA
 
         private void UpdateMapRoute(MyMapControl map, MapState state)
         {
-            var routeChanged = state.Route; 
+            var newRoute = state.Route; 
             
             MapRoute currentRoute = null;
             if (map.mapControl.Routes.Count > 0)
@@ -259,13 +257,13 @@ namespace EVDERIA
 
             // The route is compared by reference. The view is rebuilt only when BuildRoute
             // produced a different MapRoute object.
-            if (currentRoute != routeChanged)
+            if (currentRoute != newRoute)
             {
                 map.mapControl.Routes.Clear();
                 // Add new route if not null
-                if (routeChanged != null)
+                if (newRoute != null)
                 {
-                    MapRouteView routeView = new MapRouteView(routeChanged);
+                    MapRouteView routeView = new MapRouteView(newRoute);
                     routeView.RouteColor = Colors.Yellow;
                     routeView.OutlineColor = Colors.Black;
                     map.mapControl.Routes.Add(routeView);
