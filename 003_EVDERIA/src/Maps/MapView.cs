@@ -250,7 +250,7 @@ namespace EVDERIA.Maps
             if (mapTaps.Disabled)
             {
                 return;
-            };
+            }
             HideCallouts();
 
             // When a marker is selected, the tap only clears the selection and is not forwarded as
@@ -324,11 +324,11 @@ namespace EVDERIA.Maps
         /// </summary>
         public int RemoveFeature(UIElement feature)
         {
-            int reactTag = MapFeatures.IndexOf(feature);
+            int index = MapFeatures.IndexOf(feature);
 
-            if (reactTag != -1)
+            if (index != -1)
             {
-                MapFeatures.RemoveAt(reactTag);
+                MapFeatures.RemoveAt(index);
                 switch (feature)
                 {
                     case MapMarker marker:
@@ -345,7 +345,7 @@ namespace EVDERIA.Maps
                         break;
                 }
             }
-            return reactTag;
+            return index;
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace EVDERIA.Maps
         /// Reapplies a stored initial region, for use once the map has loaded. Without a stored
         /// region, this does nothing.
         /// </summary>
-        public async Task UpdateInitalRegion()
+        public async Task UpdateInitialRegion()
         {
             if (InitialRegion != null)
             {
@@ -619,7 +619,6 @@ namespace EVDERIA.Maps
                     .ContinueWith((task) =>
                     {
                         allowed = true;
-                        return;
                     }, TaskContinuationOptions.OnlyOnRanToCompletion);
             }
 

@@ -345,7 +345,7 @@ namespace EVDERIA.Maps
             {
                 case MapLoadingStatus.Loaded:
                     {
-                        await map.UpdateInitalRegion();
+                        await map.UpdateInitialRegion();
                         break;
                     }
             }

@@ -37,12 +37,12 @@ namespace EVDERIA.Maps
 
             var westBound = visibleRegionBounds.Positions.Min(p => p.Longitude);
 
-            var firstPosition = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = northBound, Longitude = westBound };
-            var secondPosition = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = northBound, Longitude = eastBound };
-            var thirdPosition = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = southBound, Longitude = westBound };
-            var forthPosition = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = southBound, Longitude = eastBound };
+            var northWest = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = northBound, Longitude = westBound };
+            var northEast = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = northBound, Longitude = eastBound };
+            var southWest = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = southBound, Longitude = westBound };
+            var southEast = new Windows.Devices.Geolocation.BasicGeoposition() { Latitude = southBound, Longitude = eastBound };
 
-            return new MapViewPortCoordinates(firstPosition, secondPosition, thirdPosition, forthPosition);
+            return new MapViewPortCoordinates(northWest, northEast, southWest, southEast);
         }
 
         public MapViewPortCoordinates(
