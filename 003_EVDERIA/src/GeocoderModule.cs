@@ -48,13 +48,10 @@ namespace EVDERIA
             try
             {
                 var basicGeoposition = new BasicGeoposition();
-                JSValue value;
                 // Both "lat" and "lng" must be present; a missing key throws, and the promise
                 // rejects.
-                value = position.AsObject()["lat"];
-                basicGeoposition.Latitude = value.To<double>();
-                value = position.AsObject()["lng"];
-                basicGeoposition.Longitude = value.To<double>();
+                basicGeoposition.Latitude = position.AsObject()["lat"].To<double>();
+                basicGeoposition.Longitude = position.AsObject()["lng"].To<double>();
 
                 var geopoint = new Geopoint(basicGeoposition);
 

@@ -168,8 +168,8 @@ namespace EVDERIA.Maps
         public override FrameworkElement CreateView()
         {
             var marker = new MapMarker();
-            marker.MarkerClick += new MapMarker.MapMarkerEvent(OnMarkerClick);
-            marker.DragEnd += new MapMarker.DragEndEvent(OnDragEnd);
+            marker.MarkerClick += OnMarkerClick;
+            marker.DragEnd += OnDragEnd;
             return marker;
         }
 
@@ -191,12 +191,8 @@ namespace EVDERIA.Maps
         [ViewManagerProperty("coordinate")]
         public void Coordinate(MapMarker marker, IReadOnlyDictionary<string, JSValue> coordinate)
         {
-            double latitude;
-            double longitude;
-            JSValue val = coordinate["latitude"];
-            latitude = val.AsDouble();
-            val = coordinate["longitude"];
-            longitude = val.AsDouble();
+            double latitude = coordinate["latitude"].AsDouble();
+            double longitude = coordinate["longitude"].AsDouble();
 
             marker.Element.Location = new Geopoint(new BasicGeoposition { Latitude = latitude, Longitude = longitude, Altitude = 0 }, AltitudeReferenceSystem.Terrain);
         }
@@ -255,10 +251,10 @@ namespace EVDERIA.Maps
                     callout.ParentWidth = marker.Container.ActualWidth;
                     callout.ParentPosition = marker.Container.ActualOffset;
                     marker.MarkerCallout = callout;
-                    callout.CalloutPress += new Callout.CalloutPressEvent(() =>
+                    callout.CalloutPress += () =>
                     {
                         HandleCalloutPress(marker);
-                    });
+                    };
                 }
                 else
                 {
@@ -266,23 +262,18 @@ namespace EVDERIA.Maps
                     var element = child as FrameworkElement;
                     if (element != null)
                     {
-                        element.Tapped += new TappedEventHandler((object sender, TappedRoutedEventArgs e) =>
+                        element.Tapped += (sender, e) =>
                         {
-                            var geopoint = new Geopoint(new BasicGeoposition
-                            {
-                                Latitude = marker.Element.Location.Position.Latitude,
-                                Longitude = marker.Element.Location.Position.Longitude,
-                            });
                             var info = new MarkerInfo
                             {
                                 coordinate = new LatLng
                                 {
-                                    latitude = geopoint.Position.Latitude,
-                                    longitude = geopoint.Position.Longitude,
+                                    latitude = marker.Element.Location.Position.Latitude,
+                                    longitude = marker.Element.Location.Position.Longitude,
                                 },
                             };
                             OnMarkerClick(marker, info);
-                        });
+                        };
                     }
                 }
                 marker.Container.Children.Insert((int)index, child);
