@@ -60,8 +60,7 @@ namespace EVDERIA {
 			// LoadAsync takes a uint, so the stream size is narrowed before loading.
 			await dataReader.LoadAsync((uint)stream.Size);
 			dataReader.ReadBytes(bytes);
-			var base64 = Convert.ToBase64String(bytes);
-			return base64;
+			return Convert.ToBase64String(bytes);
 		}
 
 		private async Task<string> ConvertGifToPngBase64(string base64Gif) {
@@ -81,10 +80,7 @@ namespace EVDERIA {
 					DataReader dataReader = new Windows.Storage.Streams.DataReader(stream.GetInputStreamAt(0));
 					await dataReader.LoadAsync((uint)stream.Size);
 					dataReader.ReadBytes(buffer);
-					string s = Convert.ToBase64String(buffer);
-					buffer = null;
-					dataReader = null;
-					return s;
+					return Convert.ToBase64String(buffer);
 				} finally
 				{
 					// Disposed whether encoding succeeds or throws; the returned string no longer
@@ -99,10 +95,10 @@ namespace EVDERIA {
 				// SaveAsync writes every stroke on the pad, not just the new ones, so each event
 				// carries the whole signature so far.
 				await myCanvas.InkPresenter.StrokeContainer.SaveAsync(stream);
-			    var png = await ConvertToBase64(stream);
+			    var gif = await ConvertToBase64(stream);
 			// SaveAsync produces a GIF with the ink data embedded, so it is re-encoded here to
 			// give the script layer a PNG.
-			png = await ConvertGifToPngBase64(png);
+			var png = await ConvertGifToPngBase64(gif);
 			if (capture == latestCapture)
 				this.SignatureCaptured?.Invoke(this, png);
 		}
